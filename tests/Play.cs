@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Loads a scene through the start's own code and plays it with the start's input commands.</summary>
+static class Play
+{
+    public static readonly List<string> logs = new List<string>();
+    public static readonly List<int> loads = new List<int>();
+
+    public static void Load(int sceneIndex, int seed = 1)
+    {
+        GameController.curMusic = BGM_Database.titleTheme;
+        GameController.curLocationID = 0;
+        BGM_Controller.musicTime = new float[7];
+        SelectedInterfaceController.ResetSelectInterface();
+        logs.Clear();
+        loads.Clear();
+        Debug.output = logs.Add;
+        Engine.sceneLoaded = loads.Add;
+        Random.InitState(seed);
+        Game.Start(sceneIndex);
+        loads.Clear();
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (string command in commands) Game.Command(command);
+    }
+
+    public static T Get<T>(string objectName) where T : class => Engine.Find(objectName).GetComponent<T>();
+
+    public static bool Active(string objectName) => Engine.Find(objectName).activeSelf;
+}
