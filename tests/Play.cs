@@ -28,6 +28,7 @@ static class Play
     public static void Do(params string[] commands)
     {
         foreach (string command in commands) Game.Command(command);
+        Assert.Empty(Engine.errors);
     }
 
     public static T Get<T>(string objectName) where T : class => Engine.Find(objectName).GetComponent<T>();
