@@ -3,7 +3,7 @@ using UnityEngine;
 public class GameController : MonoBehaviour
 {
     public static BGM_Database curMusic;
-    public static int tempReloadActionPoints;
+    public static int tempReloadActionPoints = 4;
     public static int curLocationID;
 
     static GameController instance;
