@@ -641,7 +641,7 @@ public class PlayerController : MonoBehaviour
 
         for (int i = 0; i < atkElementIcons.Length; i++)
         {
-            if (i == playerAttr.charWeapons[curSubOptionID].elementProperty)
+            if (i == playerAttr.charWeapons[curSubOptionID].elementProperty - 1)
             {
                 atkElementIcons[i].SetActive(true);
             }
@@ -765,7 +765,7 @@ public class PlayerController : MonoBehaviour
     void RandomTargetDef()
     {
         curTargetID = Random.Range(0, 4);
-        if (battleController.playerControl.playerAttr.charUnits[curTargetID].damageLevel >= 4)
+        if (battleController.enemyControl.enemyAttr.enemyUnits[curTargetID].damageLevel >= 4)
         {
             RandomTargetDef();
         }

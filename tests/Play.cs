@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -34,4 +35,11 @@ static class Play
     public static T Get<T>(string objectName) where T : class => Engine.Find(objectName).GetComponent<T>();
 
     public static bool Active(string objectName) => Engine.Find(objectName).activeSelf;
+
+    /// <summary>Reaches a script's private member, for the rules the jobs rest on.</summary>
+    public static object Call(object target, string method, params object[] args) =>
+        target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+
+    public static void SetField(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 }
