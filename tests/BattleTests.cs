@@ -17,7 +17,7 @@ public class BattleTests
     public static string Selected => EventSystem.current.currentSelectedGameObject.name;
 
     /// <summary>Loads the battle and waits for the player's first turn, with the commands up.</summary>
-    public static void FirstTurn(int seed = 1)
+    internal static void FirstTurn(int seed = 1)
     {
         Play.Load(2, seed);
         Play.Do("wait 10.6");
