@@ -83,7 +83,7 @@ public static partial class Game
         Serialized(player, "hudStatusAC", Many(3, i => Anim("HudStatus" + i, player.hudStatusPanel)));
 
         GameObject board = battle.waitPanel;
-        player.moveBoardButtons = Many(7, p => Btn("Board" + p, board, -690 + 230 * p, 0, () => player.CallUpdatePlayerBoardPosition(p)));
+        player.moveBoardButtons = Many(7, p => Btn("Board" + p, board, BoardX(p), 0, () => player.CallUpdatePlayerBoardPosition(p)));
         player.moveSelectedObjs = player.moveBoardButtons.Select(b => b.gameObject).ToArray();
         player.moveCursorObj = Obj("MoveCursor", board, false);
         player.moveSubmitEffectObj = Obj("MoveSubmitEffect", board, false);
@@ -158,7 +158,7 @@ public static partial class Game
         a.maxArmorText = TextObj("MaxArmor", hud);
         a.curMoralePoint = 6;
         a.maxMoralePoint = 20;
-        a.playerPortraitRect = (RectTransform)Obj("PlayerPortrait", battle.waitPanel, true, -690 + 230 * 5, 60).transform;
+        a.playerPortraitRect = (RectTransform)Obj("PlayerPortrait", battle.waitPanel, true, BoardX(5), 60).transform;
         a.portraitObjs = Many(5, i => Obj("PlayerMorale" + i, a.playerPortraitRect.gameObject, i == 0));
         a.moraleChangeEffectObj = Anim("PlayerMoraleEffect", battle.waitPanel).gameObject;
         a.curStanceBonusText = TextObj("StanceBonus", hud);
@@ -205,7 +205,7 @@ public static partial class Game
         e.waitSpeed = 7;
         e.curMoralePoint = 6;
         e.maxMoralePoint = 20;
-        e.enemyPortraitRect = (RectTransform)Obj("EnemyPortrait", battle.waitPanel, true, -690 + 230 * 1, 60).transform;
+        e.enemyPortraitRect = (RectTransform)Obj("EnemyPortrait", battle.waitPanel, true, BoardX(1), 60).transform;
         e.portraitObjs = Many(5, i => Obj("EnemyMorale" + i, e.enemyPortraitRect.gameObject, i == 0));
         e.moraleChangeEffectObj = Anim("EnemyMoraleEffect", battle.waitPanel).gameObject;
         e.damageTimelineAsset = new TimelineAsset("Worm Damage", 4);
@@ -275,6 +275,8 @@ public static partial class Game
             }
         }
     }
+
+    static float BoardX(int position) => -690 + 230 * position;
 
     static T[] Many<T>(int count, Func<int, T> make) => Enumerable.Range(0, count).Select(make).ToArray();
 

@@ -99,7 +99,8 @@ namespace UnityEngine
         /// <summary>Runs frames of 1/60 s for that many seconds.</summary>
         public static void Run(double seconds)
         {
-            for (int i = 0; i < Math.Round(seconds * 60); i++) Frame(1f / 60f);
+            long frames = (long)Math.Round(seconds * 60);
+            for (long i = 0; i < frames; i++) Frame(1f / 60f);
         }
 
         /// <summary>One frame: Start, Update, coroutines, destruction, then a pending scene load.</summary>

@@ -11,15 +11,16 @@ public class BattleTests
     public static EnemyController Enemy => Play.Get<EnemyController>("EnemyControl");
     public static PlayerAttributes Pa => Player.playerAttr;
     public static EnemyAttributes Ea => Enemy.enemyAttr;
-    public static AudioSource Music => Engine.Find("GameController").GetComponents<AudioSource>()[0];
     public static int Played(string director) => Play.Get<PlayableDirector>(director).playCount;
     public static string Text(string name) => Play.Get<UnityEngine.UI.Text>(name).text;
     public static string Selected => EventSystem.current.currentSelectedGameObject.name;
 
-    /// <summary>Loads the battle and waits for the player's first turn, with the commands up.</summary>
-    internal static void FirstTurn(int seed = 1)
+    /// <summary>Loads the battle with the enemy at a board position and waits for the player's first turn, with the commands up.</summary>
+    internal static void FirstTurn(int seed = 1, int enemyPosition = 1)
     {
         Play.Load(2, seed);
+        Ea.boardPositionID = enemyPosition;
+        Ea.enemyPortraitRect.anchoredPosition = new Vector2(-690 + 230 * enemyPosition, 60);
         Play.Do("wait 10.6");
     }
 
@@ -28,7 +29,7 @@ public class BattleTests
     {
         Play.Load(2);
         Play.Do("wait 0.1");
-        Assert.Equal(("FadeIn", "Battle Theme", true), (Play.Get<Animator>("FadeImage").state, Music.clip.name, Music.isPlaying));
+        Assert.Equal(("FadeIn", "Battle Theme", true), (Play.Get<Animator>("FadeImage").state, Play.Music.clip.name, Play.Music.isPlaying));
         Assert.Equal("Battle_Start_Open", Play.Get<Animator>("StartPanel").state);
         Play.Do("wait 2.5");
         Assert.Equal("Battle_Start_Close", Play.Get<Animator>("StartPanel").state);
@@ -143,7 +144,7 @@ public class BattleTests
         Assert.Equal((PlayerBattlePhase.ACTIVE, true), (Player.curPhase, Play.Active("CommandsCursor")));
 
         Play.Do("select GiveUp", "press Submit", "wait 1.1", "select GiveUpYes", "press Submit", "wait 1.1");
-        Assert.Equal((false, "Game Over", 1, 0), (Music.isPlaying, Text("ResultText"), Played("CowboyTimeline14"), Played("WormTimeline9")));
+        Assert.Equal((false, "Game Over", 1, 0), (Play.Music.isPlaying, Text("ResultText"), Played("CowboyTimeline14"), Played("WormTimeline9")));
         Play.Do("wait 3");
         Assert.Equal(1, Played("WormTimeline9"));
         Play.Do("wait 2");
@@ -152,7 +153,7 @@ public class BattleTests
         BGM_Controller.LoopBGM(false);
         Play.Do("wait 2.5");
         Assert.Equal(new[] { 1 }, Play.loads);
-        Assert.Equal((0f, true), (BGM_Controller.musicTime[0], Music.loop));
+        Assert.Equal((0f, true), (BGM_Controller.musicTime[0], Play.Music.loop));
     }
 
     [Fact]

@@ -4,8 +4,6 @@ using Xunit;
 
 public class CityTests
 {
-    static AudioSource Music => Engine.Find("GameController").GetComponents<AudioSource>()[0];
-    static AudioSource Sounds => Engine.Find("GameController").GetComponents<AudioSource>()[2];
     static bool Selected(string location) => Play.Get<Animator>(location).bools.TryGetValue("isSelected", out bool on) && on;
 
     [Fact]
@@ -14,7 +12,7 @@ public class CityTests
         Play.Load(3);
         GameController.curLocationID = 5;
         Play.Do("wait 0.6");
-        Assert.Equal(("Rain City Theme", true), (Music.clip.name, Music.isPlaying));
+        Assert.Equal(("Rain City Theme", true), (Play.Music.clip.name, Play.Music.isPlaying));
         Assert.Equal((true, false, "DownPartOpen"), (Play.Active("DownPart"), Play.Active("UpPart"), Play.Get<Animator>("DownPart").state));
         Assert.True(Selected("Location5"));
     }
@@ -25,7 +23,7 @@ public class CityTests
         Play.Load(3);
         BGM_Controller.PlayBGM(BGM_Database.rainCityTheme);
         Play.Do("wait 1");
-        Assert.Equal(1f, Music.time, 1);
+        Assert.Equal(1f, Play.Music.time, 1);
         Assert.Equal((true, false), (Play.Active("UpPart"), Play.Active("DownPart")));
         Assert.True(Selected("Location0"));
     }
@@ -35,7 +33,7 @@ public class CityTests
     {
         Play.Load(3);
         Play.Do("wait 0.6", "axis Horizontal 1", "wait 0.1");
-        Assert.Equal("UI Change City Part", Sounds.lastOneShot.name);
+        Assert.Equal("UI Change City Part", Play.Sounds.lastOneShot.name);
         Assert.Equal((true, true, "UpPartClose"), (Play.Active("DownPart"), Play.Active("UpPart"), Play.Get<Animator>("UpPart").state));
         Play.Do("wait 0.3", "axis Horizontal 0");
         Assert.Equal("DownPartOpen", Play.Get<Animator>("DownPart").state);
@@ -79,7 +77,7 @@ public class CityTests
     {
         Play.Load(3);
         Play.Do("wait 0.6", "axis Horizontal 1", "wait 0.1", "axis Horizontal 0", "wait 0.5", "select Location5", "press Submit", "wait 1");
-        Assert.Equal(("Joy Theme", 5), (Music.clip.name, GameController.curLocationID));
+        Assert.Equal(("Joy Theme", 5), (Play.Music.clip.name, GameController.curLocationID));
 
         Play.Do("press Submit", "wait 0.15");
         Assert.Equal(("CommandsButtonOpen", null), (Play.Get<Animator>("Order").state, Play.Get<Animator>("Jobs").state));

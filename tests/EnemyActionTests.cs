@@ -9,14 +9,11 @@ public class EnemyActionTests
     /// <summary>The battle with the enemy next to the player, up to the enemy's first turn after the player ends its own.</summary>
     static void EnemyTurn(int seed, string defend = null)
     {
-        Play.Load(2, seed);
-        Ea.boardPositionID = 4;
-        Ea.enemyPortraitRect.anchoredPosition = new Vector2(230, 60);
-        Play.Do("wait 10.6");
+        FirstTurn(seed, enemyPosition: 4);
         if (defend == null) Play.Do("press RightControl");
         else Play.Do("select Defend", "press Submit", "wait 0.6", defend, "press Submit");
         Play.Do("wait 1");
-        for (int i = 0; i < 300 && Enemy.curPhase != EnemyBattlePhase.ACTIVE; i++) Play.Do("wait 0.1");
+        Play.Until(() => Enemy.curPhase == EnemyBattlePhase.ACTIVE);
     }
 
     static int TargetID => (int)typeof(WormageddonActions).GetField("targetID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Enemy.wormActions);

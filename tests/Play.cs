@@ -36,6 +36,15 @@ static class Play
 
     public static bool Active(string objectName) => Engine.Find(objectName).activeSelf;
 
+    public static AudioSource Music => Engine.Find("GameController").GetComponents<AudioSource>()[0];
+    public static AudioSource Sounds => Engine.Find("GameController").GetComponents<AudioSource>()[2];
+
+    /// <summary>Runs frames a tenth of a second at a time until the condition holds, for at most a minute.</summary>
+    public static void Until(System.Func<bool> condition)
+    {
+        for (int i = 0; i < 600 && !condition(); i++) Do("wait 0.1");
+    }
+
     /// <summary>Reaches a script's private member, for the rules the jobs rest on.</summary>
     public static object Call(object target, string method, params object[] args) =>
         target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);

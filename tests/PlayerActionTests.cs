@@ -5,15 +5,6 @@ using static BattleTests;
 
 public class PlayerActionTests
 {
-    /// <summary>The battle with the enemy placed at a board position, up to the player's first turn.</summary>
-    static void Battle(int enemyPosition, int seed = 1)
-    {
-        Play.Load(2, seed);
-        Ea.boardPositionID = enemyPosition;
-        Ea.enemyPortraitRect.anchoredPosition = new Vector2(-690 + 230 * enemyPosition, 60);
-        Play.Do("wait 10.6");
-    }
-
     /// <summary>Opens a command's sub menu and steps the selection to an option, one step at a time.</summary>
     static void Choose(string command, int option)
     {
@@ -26,7 +17,7 @@ public class PlayerActionTests
     [Fact]
     public void TheWeaponMenuShowsEachWeaponAndRefusesOneOutOfRange()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Choose("Attack", 0);
         Assert.Equal(new[] { "Revolver", "Hammer Punch", "Rifle" }, Player.subMenuButtons.Select(b => b.GetComponent<UnityEngine.UI.Image>().sprite.name));
         Assert.Equal(("Single", "X 0", false, true), (Text("AtkTargetText"), Text("AtkKnockbackText"), Play.Active("AtkAmmo0"), Play.Active("AtkElement1")));
@@ -44,7 +35,7 @@ public class PlayerActionTests
     [Fact]
     public void AWeaponIsRefusedForAnOfflineUnitThenAPThenAmmoBeforeRange()
     {
-        Battle(4);
+        FirstTurn(enemyPosition: 4);
         Pa.UpdateUnit(2, -100);
         Pa.UpdateActionPoints(-3);
         Pa.charWeapons[2].ammoSize = 0;
@@ -61,7 +52,7 @@ public class PlayerActionTests
     [Fact]
     public void TheTargetMenuMovesTheCameraHidesUnrevealedUnitsAndRefusesDestroyedOnes()
     {
-        Battle(4);
+        FirstTurn(enemyPosition: 4);
         Ea.enemyUnits[1].isRevealed = true;
         Ea.UpdateUnit(2, -100);
         Choose("Attack", 0);
@@ -71,7 +62,7 @@ public class PlayerActionTests
         Assert.Equal(("2 / 4", "Status: Online - Weak Spot", "Health: 100K / 100K"), (Text("TargetUnitQtd"), Text("TargetUnitStatus"), Text("TargetUnitHealth")));
         Assert.Equal((false, true), (Play.Active("EnemyMechaCam0"), Play.Active("EnemyMechaCam1")));
         Play.Do("select Target2", "wait 0.1", "press Submit", "wait 0.1");
-        Assert.Equal((PlayerBattlePhase.CHOOSE_TARGET, "UI Cancel"), (Player.curPhase, Engine.Find("GameController").GetComponents<AudioSource>()[2].lastOneShot.name));
+        Assert.Equal((PlayerBattlePhase.CHOOSE_TARGET, "UI Cancel"), (Player.curPhase, Play.Sounds.lastOneShot.name));
         Play.Do("press Cancel", "wait 0.1");
         Assert.Equal((PlayerBattlePhase.CHOOSE_ATTACK, true, false), (Player.curPhase, Play.Active("MainCinemachineP"), Play.Active("EnemyMechaCam2")));
     }
@@ -79,7 +70,7 @@ public class PlayerActionTests
     [Fact]
     public void TheHammerPunchRevealsHitsKnocksBackAndPassesMorale()
     {
-        Battle(4, seed: 3);
+        FirstTurn(3, enemyPosition: 4);
         Ea.UpdateUnit(1, -10);
         Choose("Attack", 1);
         Play.Do("press Submit", "wait 0.1", "select Target1", "wait 0.1", "press Submit", "wait 0.1");
@@ -95,7 +86,7 @@ public class PlayerActionTests
     [Fact]
     public void TheRifleSpendsAmmoAndHitsAllUnitsInOrderAndABrokenPowerArmStopsTheCharge()
     {
-        Battle(2, seed: 3);
+        FirstTurn(3, enemyPosition: 2);
         Ea.UpdateUnit(3, -95);
         Enemy.idleCharacterAC.SetBool("isCharging", true);
         Choose("Attack", 2);
@@ -112,7 +103,7 @@ public class PlayerActionTests
     [Fact]
     public void ACriticalShowsTheCardAndTheSameWeaponTwiceInATurnCanMiss()
     {
-        Battle(3, seed: 14);
+        FirstTurn(14, enemyPosition: 3);
         Choose("Attack", 0);
         Play.Do("press Submit", "wait 0.1", "select Target1", "press Submit", "wait 1.1");
         Assert.True(Play.Active("PlayerCriticalCard"));
@@ -128,7 +119,7 @@ public class PlayerActionTests
     [Fact]
     public void WithUnitZeroOfflineASingleAttackHitsARandomLivingTarget()
     {
-        Battle(3, seed: 2);
+        FirstTurn(2, enemyPosition: 3);
         Ea.UpdateUnit(0, -100);
         Ea.UpdateUnit(2, -100);
         Play.Do("press Z", "wait 0.1");
@@ -142,11 +133,11 @@ public class PlayerActionTests
     [Fact]
     public void DestroyingTheWeakSpotWinsWithTheVictoryThemeTheCutscenesAndSceneOne()
     {
-        Battle(3, seed: 3);
+        FirstTurn(3, enemyPosition: 3);
         Ea.UpdateUnit(1, -90);
         Choose("Attack", 0);
         Play.Do("press Submit", "wait 0.1", "select Target1", "press Submit", "wait 7.7");
-        Assert.Equal((PlayerBattlePhase.GAME_OVER, "Victory Theme", false), (Player.curPhase, Music.clip.name, Music.loop));
+        Assert.Equal((PlayerBattlePhase.GAME_OVER, "Victory Theme", false), (Player.curPhase, Play.Music.clip.name, Play.Music.loop));
         Play.Do("wait 1.1");
         Assert.Equal(("Victory", 1, 0), (Text("ResultText"), Played("WormTimeline11"), Played("CowboyTimeline8")));
         Play.Do("wait 3");
@@ -160,7 +151,7 @@ public class PlayerActionTests
     [Fact]
     public void GuardSpendsFourAPSetsTheGuardStanceAndPassesTheTurn()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Choose("Defend", 0);
         Assert.Equal("Guard: the F.B.M.B. takes the hits until your next turn.", Text("DefendDescriptionText"));
         Play.Do("press Submit", "wait 0.6");
@@ -173,7 +164,7 @@ public class PlayerActionTests
     [Fact]
     public void GuardIsRefusedWhenDischargedThenWhenInUseThenWithTheRightArmOffline()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.UpdateUnit(3, -100);
         Pa.charStances[2].isBlocked = true;
         Pa.UpdateArmorPoints(-100);
@@ -191,7 +182,7 @@ public class PlayerActionTests
     [Fact]
     public void RechargeSpendsOneAPAndRefillsAQuarterOfTheArmorAfterItsCutscene()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Choose("Defend", 1);
         Play.Do("press Submit", "wait 0.1");
         Assert.Equal((3, 30), (Pa.curActionPoint, Pa.curArmorPoint));
@@ -204,27 +195,27 @@ public class PlayerActionTests
     [Fact]
     public void RepairPassRepairsTheChosenUnitUnderTheRepairThemeThenTheBattleThemeResumes()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.UpdateUnit(2, -50);
         Choose("UseItem", 0);
         Assert.Equal(("Single", "X 2", "Repair 25% damage for a single unit."), (Text("ItemTargetText"), Text("ItemQtdText"), Text("ItemDescriptionText")));
         Play.Do("press Submit", "wait 0.1", "press Submit", "wait 0.1");
-        Assert.Equal((4, "UI Cancel"), (Pa.curActionPoint, Engine.Find("GameController").GetComponents<AudioSource>()[2].lastOneShot.name));
+        Assert.Equal((4, "UI Cancel"), (Pa.curActionPoint, Play.Sounds.lastOneShot.name));
         Play.Do("select Target2", "wait 0.1", "press Submit", "wait 1.1");
-        Assert.Equal(("Repair Theme", 3, 1), (Music.clip.name, Pa.curActionPoint, Pa.charItemsQtd[0]));
+        Assert.Equal(("Repair Theme", 3, 1), (Play.Music.clip.name, Pa.curActionPoint, Pa.charItemsQtd[0]));
         Assert.False(Pa.charUnits[2].repairTrackAsset.muted || Pa.duqueSingleRepairTrackAssets[0].muted || Pa.duqueSingleRepairTrackAssets[1].muted);
         float battleTime = BGM_Controller.musicTime[0];
         Play.Do("wait 3.5");
         Assert.Equal(75, Pa.charUnits[2].curHealth);
         Play.Do("wait 4.6");
-        Assert.Equal(("Battle Theme", true, 1), (Music.clip.name, Pa.charUnits[2].repairTrackAsset.muted, Pa.duqueUsage));
-        Assert.InRange(Music.time - battleTime, 0f, 0.2f);
+        Assert.Equal(("Battle Theme", true, 1), (Play.Music.clip.name, Pa.charUnits[2].repairTrackAsset.muted, Pa.duqueUsage));
+        Assert.InRange(Play.Music.time - battleTime, 0f, 0.2f);
     }
 
     [Fact]
     public void AllRepairPassRepairsEveryUnitAndTheMagazineReloadsTheRifle()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.UpdateUnit(0, -10);
         Pa.UpdateUnit(3, -50);
         Pa.charWeapons[2].ammoSize = 1;
@@ -241,7 +232,7 @@ public class PlayerActionTests
     [Fact]
     public void ItemsAreRefusedWhenUsedUpWithNoDamageOrAtFullAmmo()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.UpdateItemQTD(1, -1);
         Choose("UseItem", 0);
         Play.Do("press Submit", "wait 0.1");
@@ -256,7 +247,7 @@ public class PlayerActionTests
     [Fact]
     public void DamageIsTruncatedAtEachStepAndElementsWrapFromFourToOne()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.charStances[1].curStanceLevel = 2;
         Pa.isCritical = true;
         Play.SetField(Player, "curSubOptionID", 2);
@@ -270,7 +261,7 @@ public class PlayerActionTests
     [Fact]
     public void MoraleBandsFollowThePointsWhichAreClamped()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         var bands = new[] { -9, 5, 3, 1, 3, 1, 3, 1, 3, 1, 9 }.Select(amount => { Pa.UpdateMorale(amount); return (Pa.curMoralePoint, Pa.curMoraleID); });
         Assert.Equal(new[] { (0, 0), (5, 1), (8, 1), (9, 2), (12, 2), (13, 3), (16, 3), (17, 4), (20, 4), (20, 4), (20, 4) }, bands.ToArray());
         Play.Do("wait 0.4");
@@ -280,7 +271,7 @@ public class PlayerActionTests
     [Fact]
     public void ACriticalLandsUpToTheWeaponChancePlusSevenPerMoraleLevel()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         int roll = new System.Random(99).Next(0, 101);
         Pa.charWeapons[0].criticalChance = roll - 15;
         Random.InitState(99);
@@ -295,7 +286,7 @@ public class PlayerActionTests
     [Fact]
     public void ItemQuantitiesStayWithinZeroToNinetyNineAndAnUnknownItemIsTheFirst()
     {
-        Battle(1);
+        FirstTurn(enemyPosition: 1);
         Pa.UpdateItemQTD(0, 200);
         Assert.Equal(99, Pa.charItemsQtd[0]);
         Pa.UpdateItemQTD(0, -500);
@@ -306,7 +297,7 @@ public class PlayerActionTests
     [Fact]
     public void TheNextTurnRaisesTheAttackStanceEndsAGuardAndLiftsTheBlocks()
     {
-        Battle(3, seed: 3);
+        FirstTurn(3, enemyPosition: 3);
         Choose("Attack", 0);
         Play.Do("press Submit", "wait 0.1", "select Target1", "press Submit", "wait 8", "press RightControl");
         NextTurn();
@@ -321,7 +312,7 @@ public class PlayerActionTests
     static void NextTurn()
     {
         Play.Do("wait 1");
-        for (int i = 0; i < 600 && !(Player.curPhase == PlayerBattlePhase.ACTIVE && Play.Active("CommandsCursor")); i++) Play.Do("wait 0.1");
+        Play.Until(() => Player.curPhase == PlayerBattlePhase.ACTIVE && Play.Active("CommandsCursor"));
         Play.Do("wait 0.6");
     }
 }
