@@ -75,7 +75,7 @@ public static partial class Game
         player.commandsPanel = Anim("CommandsPanel", null, false).gameObject;
         Action<int>[] commands = { player.CallMoveCommand, player.CallAttackCommand, player.CallDefendCommand, player.CallUseItemCommand, player.CallSpecialCommand, player.CallGiveUpCommand };
         string[] commandNames = { "Move", "Attack", "Defend", "UseItem", "Rest", "GiveUp" };
-        player.commandsButtons = Many(6, i => Btn(commandNames[i], player.commandsPanel, 0, -80 * i, () => commands[i](i)));
+        player.commandsButtons = Many(6, i => Btn(commandNames[i], player.commandsPanel, 0, -80 * i, () => { battle.PlayConfirmSFX(); commands[i](i); }, battle.PlayMoveCursorSFX));
         Serialized(player, "commandsButtonsAC", player.commandsButtons.Select(b => b.gameObject.AddComponent<Animator>()).ToArray());
         player.commandsFirstSelectedObj = player.commandsButtons[0].gameObject;
         player.commandsCursorObj = Obj("CommandsCursor", player.commandsPanel, false);
@@ -83,7 +83,7 @@ public static partial class Game
         Serialized(player, "hudStatusAC", Many(3, i => Anim("HudStatus" + i, player.hudStatusPanel)));
 
         GameObject board = battle.waitPanel;
-        player.moveBoardButtons = Many(7, p => Btn("Board" + p, board, BoardX(p), 0, () => player.CallUpdatePlayerBoardPosition(p)));
+        player.moveBoardButtons = Many(7, p => Btn("Board" + p, board, BoardX(p), 0, () => player.CallUpdatePlayerBoardPosition(p), battle.PlayMoveCursorSFX));
         player.moveSelectedObjs = player.moveBoardButtons.Select(b => b.gameObject).ToArray();
         player.moveCursorObj = Obj("MoveCursor", board, false);
         player.moveSubmitEffectObj = Obj("MoveSubmitEffect", board, false);
@@ -92,7 +92,7 @@ public static partial class Game
         Serialized(player, "moveSignAC", player.moveSignText.gameObject.AddComponent<Animator>());
 
         GameObject subMenu = player.subMenuChoosePanel = Anim("SubMenuPanel", null, false).gameObject;
-        player.subMenuButtons = Many(3, i => Btn("SubMenu" + i, subMenu, 480 * i, 0, player.CallChoosedSubMenuOption));
+        player.subMenuButtons = Many(3, i => Btn("SubMenu" + i, subMenu, 480 * i, 0, player.CallChoosedSubMenuOption, battle.PlayMoveCursorSFX));
         Array.ForEach(player.subMenuButtons, b => b.gameObject.SetActive(false));
         player.subMenuFirstSelectedObj = player.subMenuButtons[0].gameObject;
         player.subMenuChooseCursorObj = Obj("SubMenuCursor", subMenu, false);
@@ -118,7 +118,7 @@ public static partial class Game
         player.itemDescriptionText = TextObj("ItemDescriptionText", item);
 
         player.chooseTargetPanel = Obj("ChooseTargetPanel", null, false);
-        player.targetsButtonsObjs = Many(4, i => Btn("Target" + i, player.chooseTargetPanel, 200 * i, 0, player.CallChoosedTarget).gameObject);
+        player.targetsButtonsObjs = Many(4, i => Btn("Target" + i, player.chooseTargetPanel, 200 * i, 0, player.CallChoosedTarget, battle.PlayMoveCursorSFX).gameObject);
         player.chooseTargetCursor = Obj("TargetCursor", player.chooseTargetPanel, false);
         player.targetUnitNameText = TextObj("TargetUnitName", player.chooseTargetPanel);
         player.targetUnitQtdText = TextObj("TargetUnitQtd", player.chooseTargetPanel);
@@ -126,7 +126,7 @@ public static partial class Game
         player.targetUnitHealthText = TextObj("TargetUnitHealth", player.chooseTargetPanel);
 
         player.giveUpPanel = Anim("GiveUpPanel", null, false).gameObject;
-        player.giveUpButtons = new[] { Btn("GiveUpYes", player.giveUpPanel, -150, 0, () => player.CallGiveUpOptions(1)), Btn("GiveUpNo", player.giveUpPanel, 150, 0, () => player.CallGiveUpOptions(2)) };
+        player.giveUpButtons = new[] { Btn("GiveUpYes", player.giveUpPanel, -150, 0, () => { battle.PlayConfirmSFX(); player.CallGiveUpOptions(1); }, battle.PlayMoveCursorSFX), Btn("GiveUpNo", player.giveUpPanel, 150, 0, () => { battle.PlayConfirmSFX(); player.CallGiveUpOptions(2); }, battle.PlayMoveCursorSFX) };
         player.giveUpFirstSelectedObj = player.giveUpButtons[1].gameObject;
         player.giveUpCursorObj = Obj("GiveUpCursor", player.giveUpPanel, false);
     }

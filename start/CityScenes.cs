@@ -28,7 +28,7 @@ public static partial class Game
         for (int i = 0; i < sceneIDs.Length; i++)
         {
             int sceneID = sceneIDs[i];
-            Button location = Btn("Location" + i, i < 5 ? city.upPartPanelObj : city.downPartPanelObj, 200 * i, 0, () => { city.PlayConfirmSFX(); city.CallLocationScene(sceneID); });
+            Button location = Btn("Location" + i, i < 5 ? city.upPartPanelObj : city.downPartPanelObj, 200 * i, 0, () => { city.PlayConfirmSFX(); city.CallLocationScene(sceneID); }, city.PlayMoveCursorSFX, city.PlayCancelSFX);
             city.locationsACs[i] = location.gameObject.AddComponent<Animator>();
             city.locationButtonObjs[i] = location.gameObject;
         }
@@ -48,7 +48,7 @@ public static partial class Game
         for (int i = 0; i < names.Length; i++)
         {
             int optionID = i;
-            bar.menuOptionsBtns[i] = Btn(names[i], bar.menuPanelObj, 0, -100 * i, () => { bar.PlayConfirmSFX(); options[optionID](optionID); });
+            bar.menuOptionsBtns[i] = Btn(names[i], bar.menuPanelObj, 0, -100 * i, () => { bar.PlayConfirmSFX(); options[optionID](optionID); }, bar.PlayMoveCursorSFX, bar.PlayCancelSFX);
             bar.menuOptionsBtns[i].interactable = false;
             bar.menuOptionsACs[i] = bar.menuOptionsBtns[i].gameObject.AddComponent<Animator>();
         }

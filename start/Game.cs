@@ -126,12 +126,21 @@ public static partial class Game
         return t;
     }
 
-    static Button Btn(string name, GameObject parent, float x, float y, Action onClick)
+    /// <summary>A button; an event trigger calls onSelect when it is selected and onCancel on Cancel.</summary>
+    static Button Btn(string name, GameObject parent, float x, float y, Action onClick, Action onSelect = null, Action onCancel = null)
     {
         GameObject go = Obj(name, parent, true, x, y);
         go.AddComponent<Image>();
         Button b = go.AddComponent<Button>();
         b.onClick.AddListener(onClick);
+        EventTrigger trigger = go.AddComponent<EventTrigger>();
+        foreach ((EventTriggerType type, Action call) in new[] { (EventTriggerType.Select, onSelect), (EventTriggerType.Cancel, onCancel) })
+        {
+            if (call == null) continue;
+            EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+            entry.callback.AddListener(call);
+            trigger.triggers.Add(entry);
+        }
         return b;
     }
 }

@@ -21,13 +21,18 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
-        /// <summary>The calls a scene wires to the button.</summary>
-        public class ButtonClickedEvent
-        {
-            readonly List<Action> listeners = new List<Action>();
-            public void AddListener(Action call) => listeners.Add(call);
-            public void Invoke() => listeners.ForEach(call => call());
-        }
+        public class ButtonClickedEvent : Events.UnityEvent { }
+    }
+}
+
+namespace UnityEngine.Events
+{
+    /// <summary>The calls a scene wires to a button or trigger.</summary>
+    public class UnityEvent
+    {
+        readonly List<Action> listeners = new List<Action>();
+        public void AddListener(Action call) => listeners.Add(call);
+        public void Invoke() => listeners.ForEach(call => call());
     }
 }
 
@@ -40,19 +45,49 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject => selected;
 
-        public void SetSelectedGameObject(GameObject selection) => selected = selection;
+        /// <summary>A new selection fires its Select triggers.</summary>
+        public void SetSelectedGameObject(GameObject selection)
+        {
+            if (selection == selected) return;
+            selected = selection;
+            Send(EventTriggerType.Select);
+        }
+
+        void Send(EventTriggerType type)
+        {
+            if (selected == null || !selected.activeInHierarchy) return;
+            foreach (EventTrigger trigger in selected.GetComponents<EventTrigger>())
+                trigger.triggers.FindAll(entry => entry.eventID == type).ForEach(entry => entry.callback.Invoke());
+        }
 
         void Awake()
         {
             current = this;
         }
 
-        /// <summary>Submit clicks the selected button if its object is active and it is interactable.</summary>
+        /// <summary>Cancel fires the selected object's Cancel triggers; Submit clicks the selected button if its object is active and it is interactable.</summary>
         void Update()
         {
+            if (Input.GetButtonDown("Cancel")) Send(EventTriggerType.Cancel);
             if (!Input.GetButtonDown("Submit") || selected == null || !selected.activeInHierarchy) return;
             UI.Button button = selected.GetComponent<UI.Button>();
             if (button != null && button.interactable) button.onClick.Invoke();
         }
+    }
+
+    public enum EventTriggerType { Select, Cancel }
+
+    /// <summary>The calls a scene wires to a UI object's select and cancel events.</summary>
+    public class EventTrigger : MonoBehaviour
+    {
+        public List<Entry> triggers = new List<Entry>();
+
+        public class Entry
+        {
+            public EventTriggerType eventID;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public class TriggerEvent : Events.UnityEvent { }
     }
 }

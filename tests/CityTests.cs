@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class CityTests
@@ -32,14 +33,31 @@ public class CityTests
     public void HorizontalFlipsToTheOtherPartWithTheSoundAndBlocksInputDuringTheSwap()
     {
         Play.Load(3);
+        string heard = null;
+        EventTrigger.Entry sound = new EventTrigger.Entry { eventID = EventTriggerType.Select };
+        sound.callback.AddListener(() => heard = Play.Sounds.lastOneShot.name);
+        Play.Get<EventTrigger>("Location5").triggers.Insert(0, sound);
         Play.Do("wait 0.6", "axis Horizontal 1", "wait 0.1");
-        Assert.Equal("UI Change City Part", Play.Sounds.lastOneShot.name);
+        Assert.Equal("UI Change City Part", heard);
         Assert.Equal((true, true, "UpPartClose"), (Play.Active("DownPart"), Play.Active("UpPart"), Play.Get<Animator>("UpPart").state));
         Play.Do("wait 0.3", "axis Horizontal 0");
         Assert.Equal("DownPartOpen", Play.Get<Animator>("DownPart").state);
         Play.Do("wait 0.2");
         Assert.False(Play.Active("UpPart"));
         Assert.False(Play.Active("UpPartCursor"));
+    }
+
+    [Fact]
+    public void TheButtonsTriggersPlayTheCursorAndCancelSoundsAndTheBattleCommandsConfirm()
+    {
+        Play.Load(3);
+        Play.Do("wait 0.6", "select Location1");
+        Assert.Equal("UI Cursor", Play.Sounds.lastOneShot.name);
+        Play.Do("press Cancel", "wait 0.1");
+        Assert.Equal("UI Cancel", Play.Sounds.lastOneShot.name);
+        BattleTests.FirstTurn();
+        Play.Do("select GiveUp", "wait 0.1", "press Submit", "wait 0.1");
+        Assert.Equal("UI Confirm", Play.Sounds.lastOneShot.name);
     }
 
     [Fact]
