@@ -276,13 +276,13 @@ public static partial class Game
         }
     }
 
-    static float BoardX(int position) => -690 + 230 * position;
+    public static float BoardX(int position) => -690 + 230 * position;
 
     static T[] Many<T>(int count, Func<int, T> make) => Enumerable.Range(0, count).Select(make).ToArray();
 
     static Sprite[] Sprites(string name, int count) => Many(count, i => new Sprite(name + " " + i));
 
-    /// <summary>Private fields marked SerializeField, set as the scene file would set them.</summary>
-    static void Serialized(object target, string field, object value) =>
+    /// <summary>Sets a script's private field, as the scene file sets those marked SerializeField.</summary>
+    public static void Serialized(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 }

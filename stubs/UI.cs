@@ -53,9 +53,11 @@ namespace UnityEngine.EventSystems
             Send(EventTriggerType.Select);
         }
 
+        bool SelectionLive => selected != null && selected.activeInHierarchy;
+
         void Send(EventTriggerType type)
         {
-            if (selected == null || !selected.activeInHierarchy) return;
+            if (!SelectionLive) return;
             foreach (EventTrigger trigger in selected.GetComponents<EventTrigger>())
                 trigger.triggers.FindAll(entry => entry.eventID == type).ForEach(entry => entry.callback.Invoke());
         }
@@ -69,7 +71,7 @@ namespace UnityEngine.EventSystems
         void Update()
         {
             if (Input.GetButtonDown("Cancel")) Send(EventTriggerType.Cancel);
-            if (!Input.GetButtonDown("Submit") || selected == null || !selected.activeInHierarchy) return;
+            if (!Input.GetButtonDown("Submit") || !SelectionLive) return;
             UI.Button button = selected.GetComponent<UI.Button>();
             if (button != null && button.interactable) button.onClick.Invoke();
         }

@@ -20,7 +20,7 @@ public class BattleTests
     {
         Play.Load(2, seed);
         Ea.boardPositionID = enemyPosition;
-        Ea.enemyPortraitRect.anchoredPosition = new Vector2(-690 + 230 * enemyPosition, 60);
+        Ea.enemyPortraitRect.anchoredPosition = new Vector2(Game.BoardX(enemyPosition), 60);
         Play.Do("wait 10.6");
     }
 

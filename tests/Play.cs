@@ -45,10 +45,7 @@ static class Play
         for (int i = 0; i < 600 && !condition(); i++) Do("wait 0.1");
     }
 
-    /// <summary>Reaches a script's private member, for the rules the jobs rest on.</summary>
+    /// <summary>Calls a script's private method, for the rules the jobs rest on.</summary>
     public static object Call(object target, string method, params object[] args) =>
         target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-
-    public static void SetField(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 }

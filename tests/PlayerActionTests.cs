@@ -250,11 +250,11 @@ public class PlayerActionTests
         FirstTurn(enemyPosition: 1);
         Pa.charStances[1].curStanceLevel = 2;
         Pa.isCritical = true;
-        Play.SetField(Player, "curSubOptionID", 2);
+        Game.Serialized(Player, "curSubOptionID", 2);
         Assert.Equal(new object[] { 19, 6, 13 }, new object[] { 1, 2, 3 }.Select(e => Play.Call(Player, "DamageCalculation", e)));
         Assert.Equal("13K", Text("CutsceneDamageText"));
         Pa.isCritical = false;
-        Play.SetField(Player, "curSubOptionID", 1);
+        Game.Serialized(Player, "curSubOptionID", 1);
         Assert.Equal(new object[] { 12, 24, 36 }, new object[] { 1, 2, 3 }.Select(e => Play.Call(Player, "DamageCalculation", e)));
     }
 
