@@ -229,7 +229,7 @@ public class EnemyController : MonoBehaviour
                 yield return new WaitForSeconds(0.6f);
                 // Damage is applied 0.6 s into the damage cutscene.
                 battleController.playerControl.playerAttr.UpdateUnit(targetID, -DamageCalculation(weaponID, battleController.playerControl.playerAttr.charUnits[targetID].element));
-                yield return new WaitForSeconds((float)battleController.enemyControl.enemyAttr.damageCutscene.duration - 1.1f);
+                yield return new WaitForSeconds((float)battleController.playerControl.playerAttr.damageCutscene.duration - 1.1f);
             }
             else
             {
@@ -301,6 +301,8 @@ public class EnemyController : MonoBehaviour
                     battleController.playerControl.cutsceneCharacter.SetActive(false);
                     battleController.playerControl.playerAttr.impact01DamageTrackAssets[0].muted = true;
                     battleController.playerControl.playerAttr.impact01DamageTrackAssets[1].muted = true;
+                    battleController.playerControl.playerAttr.impact02DamageTrackAssets[0].muted = true;
+                    battleController.playerControl.playerAttr.impact02DamageTrackAssets[1].muted = true;
                     battleController.playerControl.playerAttr.charUnits[targetID].damageTrackAsset.muted = true;
                     battleController.playerControl.playerAttr.damageCutscene.gameObject.SetActive(false);
                 }

@@ -29,9 +29,9 @@ public class ItemDatabase : MonoBehaviour
     private void PlayerItemInit()
     {
         // id
+        playerAttr.charItemsID.Add(0);
         playerAttr.charItemsID.Add(1);
         playerAttr.charItemsID.Add(2);
-        playerAttr.charItemsID.Add(3);
 
         // quantity
         playerAttr.charItemsQtd.Add(2);

@@ -538,7 +538,7 @@ public class PlayerController : MonoBehaviour
                 {
                     if (playerAttr.curActionPoint >= 1)
                     {
-                        playerAttr.ChangeToActiveActionPoints(1);
+                        playerAttr.ChangeToActiveActionPoints(Mathf.Min(4, playerAttr.curActionPoint));
                     }
                 }
                 else if(curSubOptionID == 1)
@@ -1092,7 +1092,7 @@ public class PlayerController : MonoBehaviour
     {
         if (commandsPanel.activeSelf)
         {
-            battleCommandsAC.Play("Battle_Commands_Open");
+            battleCommandsAC.Play("Battle_Commands_Close");
             yield return new WaitForSeconds(0.5f);
             commandsPanel.SetActive(false);
         }

@@ -189,6 +189,7 @@ namespace UnityEngine
     {
         public static int Abs(int value) => Math.Abs(value);
         public static float Abs(float value) => Math.Abs(value);
+        public static int Min(int a, int b) => Math.Min(a, b);
     }
 
     public enum KeyCode { Z, RightControl, Joystick1Button3 }

@@ -41,6 +41,19 @@ public class EnemyActionTests
     }
 
     [Fact]
+    public void APowerPunchOnTheLastSpaceKnocksNothingBackAndMutesItsImpactTracksAgain()
+    {
+        FirstTurn(enemyPosition: 5);
+        Pa.boardPositionID = 6;
+        Ea.enemyWeapons[1].isActive = true;
+        Play.Do("press RightControl", "wait 1");
+        Play.Until(() => Enemy.curPhase == EnemyBattlePhase.ACTIVE);
+        Play.Do("wait 9");
+        Assert.Contains("D1, AP1, Power Punch", Play.logs);
+        Assert.Equal((6, 5, true, true), (Pa.boardPositionID, Ea.boardPositionID, Pa.impact02DamageTrackAssets[0].muted, Pa.impact02DamageTrackAssets[1].muted));
+    }
+
+    [Fact]
     public void LeftPunchesHitTheNextUnitsWithCriticalsElementsMoraleAndTheCrowd()
     {
         EnemyTurn(seed: 1);

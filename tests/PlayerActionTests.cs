@@ -196,6 +196,7 @@ public class PlayerActionTests
     public void RepairPassRepairsTheChosenUnitUnderTheRepairThemeThenTheBattleThemeResumes()
     {
         FirstTurn(enemyPosition: 1);
+        Assert.Equal(Pa.charItems.Select(item => item.itemID), Pa.charItemsID);
         Pa.UpdateUnit(2, -50);
         Choose("UseItem", 0);
         Assert.Equal(("Single", "X 2", "Repair 25% damage for a single unit."), (Text("ItemTargetText"), Text("ItemQtdText"), Text("ItemDescriptionText")));
