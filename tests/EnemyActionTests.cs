@@ -6,10 +6,10 @@ using static BattleTests;
 
 public class EnemyActionTests
 {
-    /// <summary>The battle with the enemy next to the player, up to the enemy's first turn after the player ends its own.</summary>
-    static void EnemyTurn(int seed, string defend = null)
+    /// <summary>The battle with the enemy at a board position (by default 4, next to the player at 5), up to the enemy's first turn after the player ends its own.</summary>
+    static void EnemyTurn(int seed, string defend = null, int enemyPosition = 4)
     {
-        FirstTurn(seed, enemyPosition: 4);
+        FirstTurn(seed, enemyPosition);
         if (defend == null) Play.Do("press RightControl");
         else Play.Do("select Defend", "press Submit", "wait 0.6", defend, "press Submit");
         Play.Do("wait 1");
@@ -43,11 +43,10 @@ public class EnemyActionTests
     [Fact]
     public void APowerPunchOnTheLastSpaceKnocksNothingBackAndMutesItsImpactTracksAgain()
     {
-        FirstTurn(enemyPosition: 5);
+        EnemyTurn(seed: 1, enemyPosition: 5);
+        // The enemy chooses 0.5 s into its turn, so both are set before the choice.
         Pa.boardPositionID = 6;
         Ea.enemyWeapons[1].isActive = true;
-        Play.Do("press RightControl", "wait 1");
-        Play.Until(() => Enemy.curPhase == EnemyBattlePhase.ACTIVE);
         Play.Do("wait 9");
         Assert.Contains("D1, AP1, Power Punch", Play.logs);
         Assert.Equal((6, 5, true, true), (Pa.boardPositionID, Ea.boardPositionID, Pa.impact02DamageTrackAssets[0].muted, Pa.impact02DamageTrackAssets[1].muted));
