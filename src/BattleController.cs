@@ -229,16 +229,16 @@ public class BattleController : MonoBehaviour
     /// <summary>
     /// Saves the noise profile and gains, swaps in shakeNoise for the duration, then restores them.
     /// </summary>
-    IEnumerator CameraShake(GameObject curCinemachine, float amplitude, float frenquency, float duration)
+    IEnumerator CameraShake(GameObject curCinemachine, float amplitude, float frequency, float duration)
     {
         CinemachineBasicMultiChannelPerlin vCamNoise = curCinemachine.GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
         NoiseSettings vCamProfile = vCamNoise.m_NoiseProfile;
         float vCamAmplitude = vCamNoise.m_AmplitudeGain;
-        float vCamFrenquency = vCamNoise.m_FrequencyGain;
+        float vCamFrequency = vCamNoise.m_FrequencyGain;
 
         vCamNoise.m_NoiseProfile = shakeNoise;
         vCamNoise.m_AmplitudeGain = amplitude;
-        vCamNoise.m_FrequencyGain = frenquency;
+        vCamNoise.m_FrequencyGain = frequency;
 
         // A second shake started on the same camera before this one ends would save the shake
         // values and restore those.
@@ -246,7 +246,7 @@ public class BattleController : MonoBehaviour
 
         vCamNoise.m_NoiseProfile = vCamProfile;
         vCamNoise.m_AmplitudeGain = vCamAmplitude;
-        vCamNoise.m_FrequencyGain = vCamFrenquency;
+        vCamNoise.m_FrequencyGain = vCamFrequency;
     }
 
     /// <summary>

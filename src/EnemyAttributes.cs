@@ -45,7 +45,7 @@ public class EnemyAttributes : MonoBehaviour
     public int maxMoralePoint;
        
     /// <summary>
-    /// Upper bound used by DamageLevelVerificarion.
+    /// Upper bound used by DamageLevelVerification.
     /// </summary>
     private int maxDamageLevel = 3;     //3 = lost unit
 
@@ -103,7 +103,7 @@ public class EnemyAttributes : MonoBehaviour
     /// Moves one step up on damage or one step down otherwise, clamped to 0..maxDamageLevel. Damage
     /// at 3 stays 3; a heal at 0 stays 0.
     /// </summary>
-    int DamageLevelVerificarion(int dmgLv, bool isDamage)
+    int DamageLevelVerification(int dmgLv, bool isDamage)
     {
         if (isDamage)
         {

@@ -566,7 +566,7 @@ public class PlayerController : MonoBehaviour
     void UpdateWeaponInfoToInterface()
     {
         int prerequisitesCount = 0;
-        DesactivateRangeTargetIcons();
+        DeactivateRangeTargetIcons();
 
         // A weapon is active only if every prerequisite unit is below damage level 4. An empty
         // prerequisite list leaves it active.
@@ -1234,7 +1234,7 @@ public class PlayerController : MonoBehaviour
             {
                 SubMenuButtonsInteractableChange(false);
             }
-            DesactivateRangeTargetIcons();
+            DeactivateRangeTargetIcons();
             yield return new WaitForSeconds(0.5f);
             // Waits for the close animation before resetting the bar and hiding the panel.
             subMenuOptionsBarObj.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f,
@@ -1304,7 +1304,7 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    void DesactivateRangeTargetIcons()
+    void DeactivateRangeTargetIcons()
     {
         for (int i = 0; i < targetRangeCursorObjs.Length; i++)
         {
