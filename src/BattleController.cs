@@ -7,7 +7,7 @@ using UnityEngine.Playables;
 
 /////
 /* Controls the general transitions, animations, and SFX of the battle.
-    * This script controls when the battle phase_states should exit and enter.
+    * This script controls when the battle phases should exit and enter.
     */
 /////
 
@@ -67,7 +67,7 @@ public class BattleController : MonoBehaviour
         //Initialize animators.
         battleStartAC = startPanel.GetComponent<Animator>();
         battleWaitAC = waitPanel.GetComponent<Animator>();
-        //Call battle phase_states.
+        //Call battle phase.
         StartCoroutine(BattleStartPhase());
     }
 
@@ -77,10 +77,10 @@ public class BattleController : MonoBehaviour
     /// </summary>
     void Update()
     {
-        //If both canvases are in their wait phase_states and wait phase_states hasn't been initialize.
+        //If both canvases are in their wait phase and wait phase hasn't been initialize.
         if (playerControl.curPhase == PlayerBattlePhase.WAIT && enemyControl.curPhase == EnemyBattlePhase.WAIT && !isWaitPhaseInit)
         {
-            //Call wait phase_states.
+            //Call wait phase.
             isWaitPhaseInit = true;
             StartCoroutine(BattleWaitPhase());
         }
@@ -88,7 +88,7 @@ public class BattleController : MonoBehaviour
         //If only the player canvas is active and no player mecha is active.
         if (playerControl.curPhase == PlayerBattlePhase.ACTIVE && enemyControl.curPhase != EnemyBattlePhase.ACTIVE && !playerControl.isMechaActive)
         {
-            //Call player commands phase_states.
+            //Call player commands phase.
             playerControl.CallCommandsPhaseInit();
             // Clearing the flag lets the next shared WAIT state start a fresh wait phase.
             isWaitPhaseInit = false;
@@ -98,7 +98,7 @@ public class BattleController : MonoBehaviour
         //If only the enemy canvas is active and no enemy mecha is active.
         if (playerControl.curPhase != PlayerBattlePhase.ACTIVE && enemyControl.curPhase == EnemyBattlePhase.ACTIVE && !enemyControl.isMechaActive)
         {
-            //Call enemy commands phase_states.
+            //Call enemy commands phase.
             enemyControl.CallCommandsPhaseInit();
             isWaitPhaseInit = false;
             StartCoroutine(BattleCommandsPhase(false));
@@ -116,14 +116,14 @@ public class BattleController : MonoBehaviour
     /// </summary>
     IEnumerator BattleStartPhase()
     {
-        //Start phase_states via animations.
+        //Start phase via animations.
         startPanel.SetActive(true);
         battleStartAC.Play("Battle_Start_Open");
         yield return new WaitForSeconds(2.5f);
         battleStartAC.Play("Battle_Start_Close");
         yield return new WaitForSeconds(0.5f);
         startPanel.SetActive(false);
-        //Switch the current battle phase_states.
+        //Switch the current battle phase.
         playerControl.curPhase = PlayerBattlePhase.WAIT;
         enemyControl.curPhase = EnemyBattlePhase.WAIT;
     }
