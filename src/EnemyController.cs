@@ -457,10 +457,9 @@ public class EnemyController : MonoBehaviour
 
     int ElementVerification(int weaponID, int factor)
     {
-        int elementID = 0;
         // Elements cycle within 1 to 3. Element 3 + 1 = 4 becomes 1, and 3 + 2 = 5 becomes 2. A
         // result of exactly 3 is kept.
-        elementID = enemyAttr.enemyWeapons[weaponID].elementProperty + factor; // plus "1" is the advantage element; plus "2" is the disadvantage element; "+ 0" it's the same as player's element and no changes are made here.
+        int elementID = enemyAttr.enemyWeapons[weaponID].elementProperty + factor; // plus "1" is the advantage element; plus "2" is the disadvantage element; "+ 0" it's the same as player's element and no changes are made here.
 
         if (elementID > 3)
         {

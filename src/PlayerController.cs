@@ -394,7 +394,7 @@ public class PlayerController : MonoBehaviour
     /// position and the AP cost. The AP check comes first, so a move the player cannot afford
     /// changes nothing.
     /// </summary>
-    IEnumerator UpdatePlayerBoardPosition(int movePosQtd, int direction, UnityEngine.Playables.PlayableDirector curMoveCutscene)
+    IEnumerator UpdatePlayerBoardPosition(int movePosQtd, int direction, PlayableDirector curMoveCutscene)
     {
         if (playerAttr.curActionPoint >= movePosQtd)
         {
@@ -665,8 +665,7 @@ public class PlayerController : MonoBehaviour
         // maxRange at most 3.
         for (int i = playerAttr.charWeapons[curSubOptionID].maxRange; i >= playerAttr.charWeapons[curSubOptionID].minRange; i--)
         {
-            float rangeIconPosX;
-            rangeIconPosX = playerAttr.playerPortraitRect.anchoredPosition.x - (230f * i);
+            float rangeIconPosX = playerAttr.playerPortraitRect.anchoredPosition.x - (230f * i);
             // x below -690 is off the board's left edge, so that range slot stays hidden and stays
             // -1.
             if (rangeIconPosX >= -690f)
@@ -1384,7 +1383,7 @@ public class PlayerController : MonoBehaviour
         {
             if (giveUpButtons[i].gameObject.activeSelf)
             {
-                giveUpButtons[i].GetComponent<Button>().interactable = change;
+                giveUpButtons[i].interactable = change;
             }
         }
     }
@@ -1896,10 +1895,9 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     public void UpdatePlayerBoardPosition(int knockbackPower)
     {
-        int difToMaxPos;
         int actualKnockPower = knockbackPower;
 
-        difToMaxPos = playerAttr.boardPositionID + knockbackPower;
+        int difToMaxPos = playerAttr.boardPositionID + knockbackPower;
 
         playerAttr.boardPositionID += knockbackPower;
         if(playerAttr.boardPositionID > 6)
@@ -1957,9 +1955,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     int ElementVerification(int weaponID, int factor)
     {
-        int elementID = 0;
-
-        elementID = playerAttr.charWeapons[weaponID].elementProperty + factor;
+        int elementID = playerAttr.charWeapons[weaponID].elementProperty + factor;
 
         if(elementID > 3)
         {
